@@ -35,7 +35,6 @@ namespace UnityEngine {
 
         public string ToString (string format) => "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", "
             + y.ToString(format, CultureInfo.InvariantCulture) + ", " + z.ToString(format, CultureInfo.InvariantCulture) + ")";
-        public override string ToString () => ToString("F2");
     }
 
     public struct Vector4 {
@@ -48,13 +47,6 @@ namespace UnityEngine {
         public Quaternion (float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
-
-        public static Quaternion AngleAxis (float angle, Vector3 axis) {
-            Vector3 n = axis / axis.magnitude;
-            double half = angle * Math.PI / 360.0;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-        }
 
         public static Quaternion Inverse (Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
