@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace SosigGunScale {
     /// Vanilla (unscaled) measurements of a gun, filled by GunScaler.Measure before
     /// the scale is applied. Every axis is taken along the hold point's own local

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using BepInEx.Logging;
 using FistVR;
-using HarmonyLib;
 using UnityEngine;
 
 namespace SosigGunScale {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
-using BepInEx.Logging;
 using FistVR;
 using HarmonyLib;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using FistVR;
-using HarmonyLib;
 using UnityEngine;
 
 namespace SosigGunScale
