@@ -58,7 +58,7 @@ namespace SosigGunScale {
             if (w == null) return;
             if (!Plugin.ShouldScaleType(w.Type)) return;
 
-            String itemId = GetItemId(swpi);
+            string itemId = GetItemId(swpi);
             if (Plugin.IsExcluded(itemId)) return;
 
             Transform root = swpi.transform;
@@ -70,19 +70,17 @@ namespace SosigGunScale {
             GunMeasurements m = Measure(swpi, w, rh);
 
             WeaponClass cls = WeaponClassifier.Classify(swpi, w, itemId, m, out string why);
-            float targetScale = WeaponClassifier.MultiplierFor(cls);
+            float scale = WeaponClassifier.MultiplierFor(cls);
             // HashSet.Add is true only the first time an item ID is seen, so both logs below
             // appear once per ID for the whole session.
             bool first = s_loggedItemIds.Add(itemId);
             if (first && Plugin.LogClassification.Value)
-                Plugin.Log.LogInfo(Mathf.Abs(targetScale - 1f) < 0.001f
+                Plugin.Log.LogInfo(Mathf.Abs(scale - 1f) < 0.001f
                     ? $"[Class] {itemId}: {cls} ({why}), left at vanilla size"
-                    : $"[Class] {itemId}: {cls} ({why}) -> x{targetScale:0.###}");
+                    : $"[Class] {itemId}: {cls} ({why}) -> x{scale:0.###}");
 
             // Classes with a multiplier of 1 are left at vanilla size.
-            if (Mathf.Abs(targetScale - 1f) < 0.001f) return;
-
-            float scale = targetScale;
+            if (Mathf.Abs(scale - 1f) < 0.001f) return;
 
             // Multiplied rather than assigned, so an existing prefab scale is kept: 1.2 times 1.5
             // gives 1.8.
@@ -221,7 +219,7 @@ namespace SosigGunScale {
         }
 
         static void LogMeasurement (string itemId, SosigWeaponPlayerInterface swpi, SosigWeapon w, Transform rh,
-            GunMeasurements m, float s, float shift, bool recoilWasMissing) {
+            GunMeasurements m, float scale, float shift, bool recoilWasMissing) {
             Transform root = swpi.transform;
 
             bool meshesUnderHoldPoint = false;
@@ -239,15 +237,15 @@ namespace SosigGunScale {
 
             Plugin.Log.LogInfo($"[Measure] {itemId}: {w.Type}/{w.AmmoType}, {(w.isFullAuto ? "full-auto" : "semi-auto")}, {w.ShotsPerLoad} rounds/load, size {swpi.Size}");
             Plugin.Log.LogInfo($"[Measure] {itemId} vanilla: length {m.Length:0.000} m (rear {m.RearExtent:0.000}, front {m.FrontExtent:0.000}), height {m.Height:0.000}, width {m.Width:0.000}");
-            Plugin.Log.LogInfo($"[Measure] {itemId} scaled-frame points (divide by {s:0.00} for vanilla): muzzle {Local(rh, w.Muzzle)}, grip {Local(rh, swpi.PoseOverride)}, foregrip {Local(rh, foregrip)}, stock {Local(rh, swpi.StockPos)}");
-            // The root was multiplied by s, so dividing by s recovers its pre-scale value.
-            Plugin.Log.LogInfo($"[Measure] {itemId} structure: holdPointIsRoot={rh == root}, holdPointParentIsRoot={rh.parent == root}, meshesUnderHoldPoint={meshesUnderHoldPoint}, rootScale {(root.localScale / s).ToString("F2")} -> x{s:0.00}, stock shift {shift:0.000} m");
+            Plugin.Log.LogInfo($"[Measure] {itemId} scaled-frame points (divide by {scale:0.00} for vanilla): muzzle {Local(rh, w.Muzzle)}, grip {Local(rh, swpi.PoseOverride)}, foregrip {Local(rh, foregrip)}, stock {Local(rh, swpi.StockPos)}");
+            // The root was multiplied by scale, so dividing by scale recovers its pre-scale value.
+            Plugin.Log.LogInfo($"[Measure] {itemId} structure: holdPointIsRoot={rh == root}, holdPointParentIsRoot={rh.parent == root}, meshesUnderHoldPoint={meshesUnderHoldPoint}, rootScale {(root.localScale / scale).ToString("F2")} -> x{scale:0.00}, stock shift {shift:0.000} m");
 
             string offsets = "none (all shots from the muzzle)";
             if (w.MuzzleOffsetSets != null && w.MuzzleOffsetSets.Count > 0) {
                 float widest = 0f;
                 foreach (Vector3 o in w.MuzzleOffsetSets)
-                    widest = Mathf.Max(widest, new Vector2(o.x, o.y).magnitude / s);
+                    widest = Mathf.Max(widest, new Vector2(o.x, o.y).magnitude / scale);
                 offsets = $"{w.MuzzleOffsetSets.Count} offsets, used={w.HasMuzzleOffsetSet}, widest {widest:0.000} m from muzzle (vanilla)";
             }
 
