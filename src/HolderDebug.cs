@@ -36,11 +36,9 @@ namespace SosigGunScale {
             // The aim point relative to the first link, along the second link's axes.
             string aim = "n/a";
             if (hand.Point_Aimed != null && s.Links != null && s.Links.Count > 1 && s.Links[0] != null && s.Links[1] != null) {
-                // Despite the name, this is just the transform of Links[1], whose axes frame the
-                // aim offset.
-                Transform head = s.Links[1].transform;
+                Transform frame = s.Links[1].transform;
                 Vector3 d = hand.Point_Aimed.position - s.Links[0].transform.position;
-                aim = $"({Vector3.Dot(d, head.right):0.000},{Vector3.Dot(d, head.up):0.000},{Vector3.Dot(d, head.forward):0.000})";
+                aim = $"({Vector3.Dot(d, frame.right):0.000},{Vector3.Dot(d, frame.up):0.000},{Vector3.Dot(d, frame.forward):0.000})";
             }
 
             // For example, a 0.8 m gun with a 1.6 m sosig at x1.5 prints 0.50x, now 0.75x.
