@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FistVR;
 using UnityEngine;
 
@@ -47,7 +48,6 @@ namespace SosigGunScale
             return true;
         }
 
-        private static readonly System.Collections.Generic.HashSet<string> s_logged =
-            new System.Collections.Generic.HashSet<string>();
+        private static readonly HashSet<string> s_logged = new HashSet<string>();
     }
 }

@@ -10,7 +10,7 @@ namespace SosigGunScale
     /// </summary>
     public class ScaledGunMarker : MonoBehaviour
     {
-        public FistVR.SosigWeapon Weapon;
+        public SosigWeapon Weapon;
         public string ItemID;
         public float StockShift;
         public float VanillaLength;
