@@ -47,7 +47,8 @@ public static class Game {
         var swpi = root.AddComponent<SosigWeaponPlayerInterface>();
         var w = root.AddComponent<SosigWeapon>();
         root.AddComponent<Rigidbody>();
-        root.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.1f, rear + front);
+        var size = new Vector3(0.05f, 0.1f, rear + front);
+        root.AddComponent<BoxCollider>().size = size;
         swpi.ObjectWrapper = new FVRObject { ItemID = itemId };
         swpi.W = w;
         w.O = swpi;
@@ -57,7 +58,7 @@ public static class Game {
         w.RecoilHolder = Child(root.transform, "RecoilHolder", grip);
         w.Muzzle = Child(root.transform, "Muzzle", grip + new Vector3(0f, 0f, front));
         Transform body = Child(root.transform, "Body", grip + new Vector3(0f, 0f, (front - rear) / 2f));
-        body.gameObject.AddComponent<MeshFilter>().sharedMesh = Box(new Vector3(0.05f, 0.1f, rear + front));
+        body.gameObject.AddComponent<MeshFilter>().sharedMesh = Box(size);
         body.gameObject.AddComponent<MeshRenderer>();
         return swpi;
     }
